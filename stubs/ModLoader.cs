@@ -50,12 +50,12 @@ namespace Verse
         /// </summary>
         private static void LoadDefs(List<XElement> elements)
         {
+            List<Type> types = Assemblies.SelectMany(a => a.GetTypes()).ToList();
             var defs = new List<(XElement, Def)>();
             foreach (XElement element in elements)
             {
                 string name = element.Name.LocalName;
-                Type type = Assemblies.SelectMany(a => a.GetTypes())
-                    .FirstOrDefault(t => t.IsSubclassOf(typeof(Def)) && (t.FullName == name || t.Name == name));
+                Type type = types.FirstOrDefault(t => t.IsSubclassOf(typeof(Def)) && (t.FullName == name || t.Name == name));
                 if (type == null)
                 {
                     Log.Error($"No def class named {name}.");
@@ -70,7 +70,7 @@ namespace Verse
                 Fill(def, element);
             foreach ((XElement _, Def def) in defs)
                 def.ResolveReferences();
-            foreach (Type type in Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(DefOfAttribute))))
+            foreach (Type type in types.Where(t => t.IsDefined(typeof(DefOfAttribute))))
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
                     field.SetValue(null, GetDef(field.FieldType, field.Name));
         }
