@@ -78,8 +78,16 @@ namespace RimWorld
             }
         }
 
+        /// <summary>The degree's description with the pawn's name and pronouns put in.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string TipString(Pawn pawn) => (CurrentData?.description ?? "").Replace("[PAWN_nameDef]", pawn.LabelShort);
+        public string TipString(Pawn pawn)
+        {
+            string[] words = pawn.gender == Gender.Female ? new[] { "she", "her", "her" }
+                : pawn.gender == Gender.Male ? new[] { "he", "his", "him" } : new[] { "it", "its", "it" };
+            return (CurrentData?.description ?? "").Replace("[PAWN_nameDef]", pawn.LabelShort)
+                .Replace(". [PAWN_pronoun]", ". " + char.ToUpperInvariant(words[0][0]) + words[0].Substring(1))
+                .Replace("[PAWN_pronoun]", words[0]).Replace("[PAWN_possessive]", words[1]).Replace("[PAWN_objective]", words[2]);
+        }
     }
 
     public class TraitSet

@@ -59,6 +59,8 @@ namespace Verse
         /// <summary>Every line logged, kept for reading.</summary>
         public static readonly List<string> Lines = new List<string>();
 
+        public static void Message(string text) => Write(text);
+
         public static void Warning(string text) => Write("Warning: " + text);
 
         public static void Error(string text) => Write("Error: " + text);
@@ -178,6 +180,7 @@ namespace Verse
         public string name;
         /// <summary>A player colonist, as opposed to a guest or an enemy.</summary>
         public bool colonist;
+        public Gender gender = Gender.Male;
         public RaceProperties RaceProps = new RaceProperties();
         public Pawn_StoryTracker story;
         public Pawn_SkillTracker skills;
@@ -201,6 +204,8 @@ namespace Verse
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Kill(DamageInfo? dinfo, Hediff exactCulprit = null) => Dead = true;
     }
+
+    public enum Gender { None, Male, Female }
 
     public struct IntVec3
     {
