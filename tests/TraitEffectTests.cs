@@ -12,14 +12,22 @@ namespace CustomTraits.Tests
         private static string Explanation(StatDef stat, Pawn pawn)
             => string.Join("|", stat.parts.Select(p => p.ExplanationPart(StatRequest.For(pawn))).Where(e => e != null));
 
+        /// <summary>The stat from the pawn's traits alone, without its parts.</summary>
+        private static float WithoutSynergy(StatDef stat, Pawn pawn)
+        {
+            var parts = stat.parts;
+            stat.parts = null;
+            try { return pawn.GetStatValue(stat); }
+            finally { stat.parts = parts; }
+        }
+
         [Fact]
         public void SynergyAddsItsOffsetWithAnExplanation()
         {
             StatDef speed = Stat("ConstructionSpeed");
             Pawn both = Colonist("MidasTouch", "MasterBuilder");
-            Pawn one = Colonist("MasterBuilder");
 
-            Assert.Equal(one.GetStatValue(speed) + 0.5f, both.GetStatValue(speed), 4);
+            Assert.Equal(WithoutSynergy(speed, both) + 0.5f, both.GetStatValue(speed), 4);
             Assert.Equal("Trait synergy (Gilded Builder): +0.5", Explanation(speed, both));
         }
 
@@ -31,9 +39,13 @@ namespace CustomTraits.Tests
             Pawn one = Colonist("EurekaMind");
             Pawn savant = Colonist("HumanComputer_Savant");
 
-            Assert.Equal(one.GetStatValue(research) * 1.5f, evolved.GetStatValue(research), 4);
+            Assert.Equal(WithoutSynergy(research, evolved) * 1.5f, evolved.GetStatValue(research), 4);
             Assert.Equal("Trait synergy (Thinking Engine): ×1.5", Explanation(research, evolved));
-            Assert.Equal("", Explanation(research, one) + Explanation(research, savant));
+            foreach (Pawn pawn in new[] { one, savant })
+            {
+                Assert.Equal(WithoutSynergy(research, pawn), pawn.GetStatValue(research));
+                Assert.Equal("", Explanation(research, pawn));
+            }
         }
 
         private static QualityCategory[] Rolls(Pawn pawn, int level)
