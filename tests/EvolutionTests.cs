@@ -26,9 +26,7 @@ namespace CustomTraits.Tests
         [Fact]
         public void EachTriggerCountsForAColonist()
         {
-            TraitEvolutionTrigger[] triggers = System.Enum.GetValues(typeof(TraitEvolutionTrigger)).Cast<TraitEvolutionTrigger>()
-                .Where(t => t != TraitEvolutionTrigger.None).ToArray();
-            Pawn pawn = Colonist(triggers.Select(t => "Test_" + t).ToArray());
+            Pawn pawn = Colonist(Loaded.Triggers.Select(t => "Test_" + t).ToArray());
 
             TradeSession.playerNegotiator = pawn;
             new TradeDeal { colonySilver = 100, price = 50 }.TryExecute(out _);
@@ -42,7 +40,7 @@ namespace CustomTraits.Tests
             Bill(pawn, SkillDefOf.Crafting, food: false);
             Haul(pawn, JobDefOf.HaulToCell);
 
-            foreach (TraitEvolutionTrigger trigger in triggers)
+            foreach (TraitEvolutionTrigger trigger in Loaded.Triggers)
                 Assert.True(Count(pawn, trigger) == 1, trigger + " counted " + Count(pawn, trigger));
         }
 

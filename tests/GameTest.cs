@@ -18,6 +18,9 @@ namespace CustomTraits.Tests
         public static readonly string SettingsFile;
         public static readonly float SpawnWeightRead;
         public static readonly float CommonalityApplied;
+        /// <summary>Every trigger but None, each with its test trait "Test_" + trigger.</summary>
+        public static readonly TraitEvolutionTrigger[] Triggers = Enum.GetValues(typeof(TraitEvolutionTrigger))
+            .Cast<TraitEvolutionTrigger>().Where(t => t != TraitEvolutionTrigger.None).ToArray();
 
         static Loaded()
         {
@@ -37,7 +40,7 @@ namespace CustomTraits.Tests
 
             // A trait for each trigger, none reached in a test, and one whose target is missing.
             DefDatabase<TraitDef>.Add(Custom("Test_Evolved", null, 0, default));
-            foreach (TraitEvolutionTrigger trigger in Enum.GetValues(typeof(TraitEvolutionTrigger)))
+            foreach (TraitEvolutionTrigger trigger in Triggers)
                 DefDatabase<TraitDef>.Add(Custom("Test_" + trigger, "Test_Evolved", 100, trigger));
             DefDatabase<TraitDef>.Add(Custom("Test_Lost", "NoSuchTrait", 1, TraitEvolutionTrigger.Harvest));
         }
