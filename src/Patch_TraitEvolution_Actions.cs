@@ -5,6 +5,8 @@
  * GameComponent_TraitEvolution.Instance.IncrementCounter with the matching trigger, and does
  * nothing while that instance is null.
  */
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using RimWorld;
@@ -40,12 +42,16 @@ namespace CustomTraits
     [HarmonyPatch]
     public static class Patch_Recipe_Surgery_ApplyOnPawn
     {
-        [HarmonyTargetMethod]
-        public static MethodInfo TargetMethod()
+        [HarmonyTargetMethods]
+        public static IEnumerable<MethodBase> TargetMethods()
         {
-            // Recipe_Surgery.ApplyOnPawn is found by name, so the target is resolved while the
-            // patch is applied.
-            return AccessTools.Method(typeof(Recipe_Surgery), "ApplyOnPawn");
+            // Recipe_Surgery inherits the empty base worker method, which each concrete surgery
+            // overrides without calling it, so every ApplyOnPawn that a subclass declares is
+            // patched, found by name while the patch is applied.
+            return AccessTools.AllTypes()
+                .Where(t => t.IsSubclassOf(typeof(Recipe_Surgery)))
+                .Select(t => AccessTools.DeclaredMethod(t, "ApplyOnPawn"))
+                .Where(m => m != null);
         }
 
         /// <summary>

@@ -266,11 +266,21 @@ namespace RimWorld
             => finished.Add(proj);
     }
 
-    public class Recipe_Surgery
+    public class RecipeWorker
+    {
+        /// <summary>Empty, as in the game: each concrete surgery overrides it without calling it.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void ApplyOnPawn(Pawn pawn, BodyPartRecord part, Pawn billDoer, List<Thing> ingredients, Bill bill) { }
+    }
+
+    /// <summary>Declares no ApplyOnPawn of its own, as in the game.</summary>
+    public class Recipe_Surgery : RecipeWorker { }
+
+    public class Recipe_RemoveBodyPart : Recipe_Surgery
     {
         /// <summary>The operation uses up its ingredients.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void ApplyOnPawn(Pawn pawn, BodyPartRecord part, Pawn billDoer, List<Thing> ingredients, Bill bill)
+        public override void ApplyOnPawn(Pawn pawn, BodyPartRecord part, Pawn billDoer, List<Thing> ingredients, Bill bill)
         {
             foreach (Thing ingredient in ingredients)
                 ingredient.Destroy();

@@ -31,7 +31,7 @@ namespace CustomTraits.Tests
             TradeSession.playerNegotiator = pawn;
             new TradeDeal { colonySilver = 100, price = 50 }.TryExecute(out _);
             new Pawn("raider", false).Kill(new DamageInfo(pawn));
-            new Recipe_Surgery().ApplyOnPawn(new Pawn("patient"), null, pawn, new List<Thing>(), null);
+            new Recipe_RemoveBodyPart().ApplyOnPawn(new Pawn("patient"), null, pawn, new List<Thing>(), null);
             new Plant().PlantCollected(pawn);
             new Frame().CompleteConstruction(pawn);
             Rock(true).TrySpawnYield(map, false, pawn);
