@@ -43,7 +43,7 @@ namespace CustomTraits
                        new[] { typeof(float) });
         }
 
-        private static TraitDef _traitDef;
+        private static TraitDef _insatiableMindDef;
         private static TraitDef _enlightenedDef;
         private static TraitDef _humanComputerDef;
         private static TraitDef _savantDef;
@@ -51,8 +51,8 @@ namespace CustomTraits
         /// Holds the stashed tally for each SkillRecord only between the prefix and postfix of one
         /// Learn call; the postfix removes the entry again.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<SkillRecord, float> _saved
-            = new System.Collections.Generic.Dictionary<SkillRecord, float>();
+        private static readonly Dictionary<SkillRecord, float> _saved
+            = new Dictionary<SkillRecord, float>();
 
         public static void Prefix(SkillRecord __instance, float xp)
         {
@@ -61,8 +61,8 @@ namespace CustomTraits
 
             // Each lookup is retried on every call until it finds a def, so a trait that is not
             // loaded costs a lookup each time.
-            if (_traitDef == null)
-                _traitDef = DefDatabase<TraitDef>.GetNamedSilentFail("InsatiableMind");
+            if (_insatiableMindDef == null)
+                _insatiableMindDef = DefDatabase<TraitDef>.GetNamedSilentFail("InsatiableMind");
             if (_enlightenedDef == null)
                 _enlightenedDef = DefDatabase<TraitDef>.GetNamedSilentFail("InsatiableMind_Enlightened");
             if (_humanComputerDef == null)
@@ -71,7 +71,7 @@ namespace CustomTraits
                 _savantDef = DefDatabase<TraitDef>.GetNamedSilentFail("HumanComputer_Savant");
 
             Pawn pawn = __instance.Pawn;
-            bool isInsatiable = pawn?.story?.traits?.HasTrait(_traitDef) == true
+            bool isInsatiable = pawn?.story?.traits?.HasTrait(_insatiableMindDef) == true
                              || (_enlightenedDef != null && pawn?.story?.traits?.HasTrait(_enlightenedDef) == true)
                              || (_humanComputerDef != null && pawn?.story?.traits?.HasTrait(_humanComputerDef) == true)
                              || (_savantDef != null && pawn?.story?.traits?.HasTrait(_savantDef) == true);
@@ -95,7 +95,7 @@ namespace CustomTraits
         {
             // A missing entry means the prefix did not zero the field, so the tally is already
             // correct.
-            if (!_saved.TryGetValue(__instance, out float remainder))
+            if (!_saved.TryGetValue(__instance, out float savedXp))
                 return;
 
             _saved.Remove(__instance);
@@ -106,7 +106,7 @@ namespace CustomTraits
             // Example: a stash of 4500 and 200 in the field after Learn gives 4700, so the tally
             // keeps counting the whole day.
             AccessTools.Field(typeof(SkillRecord), "xpSinceMidnight")
-                       .SetValue(__instance, remainder + xpSinceMidnight);
+                       .SetValue(__instance, savedXp + xpSinceMidnight);
         }
     }
 }
