@@ -10,7 +10,7 @@ using Verse;
 
 namespace CustomTraits
 {
-    // ── Patch: inject StatParts into affected StatDefs ───────────────────────
+    // ── Inject StatParts into affected StatDefs ──────────────────────────────
     //
     // Iterates all SynergyDefs and registers a StatPart_TraitSynergy on each
     // stat that appears in statOffsets or statFactors.
@@ -34,10 +34,8 @@ namespace CustomTraits
             // Synergies that omit one of the two lists simply add nothing for it.
             if (mods == null) return;
 
-            IEnumerator<StatModifier> en = mods.GetEnumerator();
-            while (en.MoveNext())
+            foreach (StatModifier mod in mods)
             {
-                StatModifier mod = en.Current;
                 // Entries whose stat did not resolve get no part and are left out without notice.
                 if (mod.stat == null)
                 {
