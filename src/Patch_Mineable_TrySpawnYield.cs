@@ -5,7 +5,6 @@
  */
 using System.Linq;
 using System.Reflection;
-using CustomTraits;
 using HarmonyLib;
 using RimWorld;
 using Verse;
